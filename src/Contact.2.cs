@@ -10,101 +10,8 @@ namespace Paint
     /// 用户显示坐标由 Point 和 Size 两部分组成（它们从指针位置和指针大小继承而来）只用于直接对用户显示。
     /// 电脑内部运算用坐标由 X和Width 属性存取。
     /// </summary>
-    class Contact
+    partial class Contact
     {
-        /// <summary>
-        /// 最大扩展处理半径
-        /// </summary>
-        const int SPREAD = 0;
-
-        /// <summary>
-        /// 处理用户用坐标点
-        /// </summary>
-        internal PointF Point;
-        /// <summary>
-        /// 处理用户用坐标大小
-        /// </summary>
-        internal SizeF Size;
-        /// <summary>
-        /// 老坐标
-        /// </summary>
-        internal PointF OldPoint;
-        /// <summary>
-        /// 老大小
-        /// </summary>
-        internal SizeF OldSize;
-        /// <summary>
-        /// 未扩展坐标大小记录
-        /// </summary>
-        internal SizeF TrueSize;
-        /// <summary>
-        /// 类型
-        /// </summary>
-        internal int Type;
-
-        /// <summary>
-        /// 刷新状态
-        /// </summary>
-        internal bool Refresh;
-
-        /// <summary>
-        /// 处理用户用坐标X值
-        /// </summary>
-        internal float X
-        {
-            get { return Point.X; }
-            set { Point.X = value; }
-        }
-
-        /// <summary>
-        /// 处理用户用坐标Y值
-        /// </summary>
-        internal float Y
-        {
-            get { return Point.Y; }
-            set { Point.Y = value; }
-        }
-
-        /// <summary>
-        /// 处理用户用坐标宽度值
-        /// </summary>
-        internal float Width
-        {
-            get { return Size.Width; }
-            set { Size.Width = value; }
-        }
-
-        /// <summary>
-        /// 处理用户用坐标高度值
-        /// </summary>
-        internal float Height
-        {
-            get { return Size.Height; }
-            set { Size.Height = value; }
-        }
-
-        /// <summary>
-        /// 边框
-        /// </summary>
-        internal float Bord = 1;
-
-        /// <summary>
-        /// 主构造函数
-        /// </summary>
-        /// <param name="X">传感器提供的X坐标</param>
-        /// <param name="Y">传感器提供的Y坐标</param>
-        /// <param name="Width">传感器提供的宽度</param>
-        /// <param name="Height">传感器提供的高度</param>
-        internal Contact(float X, float Y, float Width, float Height)
-        {
-            // Sensor coordinates are mapped to screen space here, but the width and height are
-            // kept raw; ConvertContact scales the size separately.
-            Point = ConvertPoint(X, Y);
-            Size = new SizeF(Width+0, Height+0);
-            TrueSize = new SizeF(Width, Height);
-            OldPoint = Point;
-            OldSize = Size;
-        }
 
         /// <summary>
         /// Contact的从父类继承的构造函数
@@ -134,20 +41,6 @@ namespace Paint
         }
 
         /// <summary>
-        /// 使用屏幕坐标、默认大小初始化Contact对象
-        /// </summary>
-        /// <param name="X">屏幕X坐标</param>
-        /// <param name="Y">屏幕Y坐标</param>
-        internal Contact(float X, float Y)
-        {
-            this.Point = ConvertPoint(X, Y);
-            this.Size = new System.Drawing.SizeF(10, 10);
-            TrueSize = Size;
-            OldPoint = Point;
-            OldSize = Size;
-        }
-
-        /// <summary>
         /// 与n更新触点位置信息
         /// </summary>
         /// <param name="n">触点信息参考</param>
@@ -163,27 +56,6 @@ namespace Paint
             // The distance d is computed and never read, so it has no effect on the update.
             double d = Math.Sqrt((Point.X - OldPoint.X) * (Point.X - OldPoint.X) + (Point.Y - OldPoint.Y) * (Point.Y - OldPoint.Y));
             Refresh = true;
-        }
-
-        /// <summary>
-        /// 用来根据类生成窗体或控件所需要的矩形
-        /// 用途：主要是控制显示指针范围
-        /// </summary>
-        /// <returns></returns>
-        internal Rectangle GenerateRectangle()
-        {
-            // The 2-pixel offset and the 5-pixel growth pad the box past the contact, so integer
-            // truncation cannot leave an edge undrawn.
-            return new Rectangle((int)(Point.X - Size.Width / 2 - 2), (int)(Point.Y - Size.Height / 2 - 2), (int)(Size.Width + 5), (int)(Size.Height + 5));
-        }
-        /// <summary>
-        /// 生成包含原有位置的Rectangle
-        /// 用于将老触点数据覆盖
-        /// </summary>
-        /// <returns></returns>
-        internal Rectangle GenerateOldRectangle()
-        {
-            return new Rectangle((int)(OldPoint.X - OldSize.Width / 2 - 2), (int)(OldPoint.Y - OldSize.Height / 2 - 2), (int)(OldSize.Width + 5), (int)(OldSize.Height + 5));
         }
 
         internal static float BoardXLength = DeviceEntity.DXLength;

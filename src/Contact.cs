@@ -6,7 +6,7 @@ namespace Paint
 	/// Keeps three samples per contact (Old, current, New) so Renew can smooth the drawn point one
 	/// report behind the latest one.
 	/// </summary>
-	class Contact
+	partial class Contact
 	{
 		private const int SPREAD = -2;
 		internal PointF Point;

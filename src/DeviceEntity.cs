@@ -8,7 +8,7 @@ namespace Paint
     /// One touch frame. XLength, YLength, BoardSize and LEDWidth are static, so every parse
     /// overwrites the values shared by all instances.
     /// </summary>
-    public class DeviceEntity : HIDDevice
+    public partial class DeviceEntity : HIDDevice
     {
         private bool sendStatus = false;
         private int deviceID = 0;

@@ -21,7 +21,7 @@ using System.Globalization;
 using System.Threading;
 namespace Paint
 {
-    public class Form1 : Form
+    public partial class Form1 : Form
     {
         public DeviceEntity deviceEntity;//硬件对象
         public static IntPtr INTR_POT;//核心程序句柄
@@ -2503,6 +2503,9 @@ namespace Paint
             this.Load += new System.EventHandler(this.Form1_Load);
             this.Paint += new System.Windows.Forms.PaintEventHandler(this.Form1_Paint);
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.Form1_KeyDown);
+            this.MouseDown += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseDown);
+            this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseMove);
+            this.MouseUp += new System.Windows.Forms.MouseEventHandler(this.Form1_MouseUp);
             this.Resize += new System.EventHandler(this.Form1_Resize);
             this.contextMenuStrip.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.tipsPic)).EndInit();

@@ -55,7 +55,7 @@ namespace Paint
 			}
 		}
 
-		protected bool Valid
+		public bool Valid
 		{
 			get
 			{
@@ -346,7 +346,7 @@ namespace Paint
 		/// <summary>
 		/// Send Data
 		/// </summary>
-		protected void Send(byte[] buf)
+		public void Send(byte[] buf)
 		{
 			// buf[0] is overwritten by the ID 0xFF; at most nOutputReportLength bytes of buf are
 			// used.

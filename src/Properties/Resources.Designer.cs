@@ -76,5 +76,65 @@ namespace Paint.Properties {
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
+        
+        /// <summary>
+        ///   查詢 System.Drawing.Bitmap 類型的當地語系化資源。
+        /// </summary>
+        internal static System.Drawing.Bitmap tips {
+            get {
+                object obj = ResourceManager.GetObject("tips", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   查詢 System.Drawing.Bitmap 類型的當地語系化資源。
+        /// </summary>
+        internal static System.Drawing.Bitmap tips_close {
+            get {
+                object obj = ResourceManager.GetObject("tips_close", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   查詢 System.Drawing.Bitmap 類型的當地語系化資源。
+        /// </summary>
+        internal static System.Drawing.Bitmap tips_english {
+            get {
+                object obj = ResourceManager.GetObject("tips_english", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   查詢 System.Drawing.Bitmap 類型的當地語系化資源。
+        /// </summary>
+        internal static System.Drawing.Bitmap tips_info {
+            get {
+                object obj = ResourceManager.GetObject("tips_info", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   查詢 System.Drawing.Bitmap 類型的當地語系化資源。
+        /// </summary>
+        internal static System.Drawing.Bitmap tips_japan {
+            get {
+                object obj = ResourceManager.GetObject("tips_japan", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   查詢 System.Drawing.Bitmap 類型的當地語系化資源。
+        /// </summary>
+        internal static System.Drawing.Bitmap tips_traditional {
+            get {
+                object obj = ResourceManager.GetObject("tips_traditional", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
     }
 }
