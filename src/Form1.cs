@@ -643,9 +643,9 @@ namespace Paint
                             tempPath = "c:\\";
                         }
                         tempPath += "\\temp";
-                        if (!Directory.Exists(tempPath))
+                        if (Directory.Exists(tempPath))
                         {
-                            File.Delete(tempPath);
+                            Directory.Delete(tempPath, true);
                         }
                     }
                     catch (Exception e1)
