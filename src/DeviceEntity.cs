@@ -159,6 +159,8 @@ namespace Paint
                 string boardType = "";
                 for (int i = 2; i < data.Length; i++)
                 {
+                    if (data[i] == 0)
+                        break;
                     boardType = boardType + ((char)data[i]).ToString();
                 }
                 // Board types not listed here post nothing.

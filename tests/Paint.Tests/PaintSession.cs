@@ -169,3 +169,70 @@ namespace Paint.Tests
         }
     }
 }
+
+namespace Paint.Tests
+{
+    /// <summary>
+    /// The touch frame's stand-in: reports typed on its input ("status id x y w h", raw units),
+    /// and the reports Paint sends it come back as hex lines.
+    /// </summary>
+    public sealed class FrameSession : IDisposable
+    {
+        public const string Description = "IB_D55_L120,68_P10_V4.9.B_E10_ATBDT5788";
+        readonly Process frame;
+        readonly List<string> lines = new List<string>();
+
+        public FrameSession(string board = "BR01", string description = Description)
+        {
+            frame = Process.Start(new ProcessStartInfo(Path.Combine(PaintSession.Root, "stubs/TouchFrame/touchframe"), board + " " + description)
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+            });
+            frame.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
+            frame.BeginOutputReadLine();
+            Thread.Sleep(300);
+        }
+
+        public bool Received(string report, int timeout = 5000)
+        {
+            for (DateTime end = DateTime.Now.AddMilliseconds(timeout); DateTime.Now < end; Thread.Sleep(100))
+                lock (lines)
+                    if (lines.Contains(report))
+                        return true;
+            return false;
+        }
+
+        public int Count(string report)
+        {
+            lock (lines)
+                return lines.FindAll(l => l == report).Count;
+        }
+
+        /// <summary>A stroke of one contact from (x0, y) to (x1, y), in raw units, then its release.</summary>
+        public void Stroke(int x0, int x1, int y, int size = 5, int id = 1)
+        {
+            for (int x = x0; x < x1; x += 25)
+                frame.StandardInput.WriteLine("7 " + id + " " + x + " " + y + " " + size + " " + size);
+            frame.StandardInput.WriteLine("7 " + id + " " + x1 + " " + y + " " + size + " " + size);
+            frame.StandardInput.WriteLine("4 " + id + " " + x1 + " " + y + " " + size + " " + size);
+            frame.StandardInput.Flush();
+            Thread.Sleep(30 * (x1 - x0) / 25 + 1500);
+        }
+
+        public void Touch(int x, int y)
+        {
+            frame.StandardInput.WriteLine("7 1 " + x + " " + y + " 5 5");
+            frame.StandardInput.WriteLine("4 1 " + x + " " + y + " 5 5");
+            frame.StandardInput.Flush();
+            Thread.Sleep(1000);
+        }
+
+        public void Dispose()
+        {
+            PaintSession.Run("kill", frame.Id.ToString());
+            frame.WaitForExit(5000);
+        }
+    }
+}
