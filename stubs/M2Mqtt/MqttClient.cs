@@ -155,7 +155,7 @@ namespace uPLibrary.Networking.M2Mqtt
                         case 0x50:
                             Send(0x62, new byte[] { body[0], body[1] });
                             break;
-                        case 0x62:
+                        case 0x60:
                             Send(0x70, new byte[] { body[0], body[1] });
                             break;
                         case 0x90:
