@@ -1,5 +1,5 @@
 // Stand-in for the M2Mqtt client library (uPLibrary.Networking.M2Mqtt): a small MQTT 3.1.1 client
-// with the members Paint calls. TCP or TLS through SslStream; QoS 0 and 2; keep-alive pings.
+// with the members Paint calls. TCP or TLS 1.0 (the one protocol Paint names) through SslStream; QoS 0 and 2; keep-alive pings.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,11 +15,7 @@ namespace uPLibrary.Networking.M2Mqtt
 {
     public enum MqttSslProtocols
     {
-        None,
-        SSLv3,
-        TLSv1_0,
-        TLSv1_1,
-        TLSv1_2
+        TLSv1_0
     }
 
     public class MqttClient
@@ -30,7 +26,6 @@ namespace uPLibrary.Networking.M2Mqtt
         private readonly string host;
         private readonly int port;
         private readonly bool secure;
-        private readonly MqttSslProtocols sslProtocol;
         private readonly RemoteCertificateValidationCallback validation;
         private readonly LocalCertificateSelectionCallback selection;
 
@@ -53,7 +48,6 @@ namespace uPLibrary.Networking.M2Mqtt
             host = brokerHostName;
             port = brokerPort;
             this.secure = secure;
-            this.sslProtocol = sslProtocol;
             validation = userCertificateValidationCallback;
             selection = userCertificateSelectionCallback;
         }
@@ -70,7 +64,7 @@ namespace uPLibrary.Networking.M2Mqtt
             if (secure)
             {
                 SslStream ssl = new SslStream(stream, false, validation, selection);
-                ssl.AuthenticateAsClient(host, null, ToSslProtocols(sslProtocol), false);
+                ssl.AuthenticateAsClient(host, null, SslProtocols.Tls, false);
                 stream = ssl;
             }
             stream.ReadTimeout = TIMEOUT;
@@ -181,9 +175,7 @@ namespace uPLibrary.Networking.M2Mqtt
 
         private void OnPublish(int qos, byte[] body)
         {
-            int topicLength = body[0] << 8 | body[1];
-            string topic = Encoding.UTF8.GetString(body, 2, topicLength);
-            int offset = 2 + topicLength;
+            int offset = 2 + (body[0] << 8 | body[1]);
             if (qos > 0)
             {
                 Send((byte)(qos == 1 ? 0x40 : 0x50), new byte[] { body[offset], body[offset + 1] });
@@ -193,7 +185,7 @@ namespace uPLibrary.Networking.M2Mqtt
             Array.Copy(body, offset, message, 0, message.Length);
             MqttMsgPublishEventHandler handler = MqttMsgPublishReceived;
             if (handler != null)
-                handler(this, new MqttMsgPublishEventArgs(topic, message, (byte)qos));
+                handler(this, new MqttMsgPublishEventArgs(message));
         }
 
         private void KeepAliveThread(object owner)
@@ -286,21 +278,6 @@ namespace uPLibrary.Networking.M2Mqtt
             s.WriteByte((byte)(bytes.Length >> 8));
             s.WriteByte((byte)bytes.Length);
             s.Write(bytes, 0, bytes.Length);
-        }
-
-        private static SslProtocols ToSslProtocols(MqttSslProtocols protocol)
-        {
-            switch (protocol)
-            {
-                case MqttSslProtocols.TLSv1_1:
-                    return SslProtocols.Tls11;
-                case MqttSslProtocols.TLSv1_2:
-                    return SslProtocols.Tls12;
-                case MqttSslProtocols.TLSv1_0:
-                    return SslProtocols.Tls;
-                default:
-                    return SslProtocols.Default;
-            }
         }
     }
 }

@@ -295,11 +295,14 @@ static void *mono(const char *name)
     return dlsym(RTLD_DEFAULT, name);
 }
 
-static void *invoke(void *klass, const char *method, int argc, void *self, void **args)
+/* Runs a corlib method: a static one when self is NULL. NULL when it throws. */
+static void *invoke(const char *ns, const char *cls, const char *method, int argc, void *self, void **args)
 {
+    void *(*corlib)(void) = mono("mono_get_corlib");
+    void *(*class_from_name)(void *, const char *, const char *) = mono("mono_class_from_name");
     void *(*get_method)(void *, const char *, int) = mono("mono_class_get_method_from_name");
     void *(*run)(void *, void *, void **, void **) = mono("mono_runtime_invoke");
-    void *m = get_method(klass, method, argc), *exc = NULL, *result;
+    void *m = corlib ? get_method(class_from_name(corlib(), ns, cls), method, argc) : NULL, *exc = NULL, *result;
     if (!m)
         return NULL;
     result = run(m, self, args, &exc);
@@ -309,25 +312,22 @@ static void *invoke(void *klass, const char *method, int argc, void *self, void 
 void *CreateFile(const char *name, unsigned int access, unsigned int share, void *security, unsigned int creation,
                  unsigned int attributes, void *tmpl)
 {
-    void *(*corlib)(void) = mono("mono_get_corlib");
-    void *(*class_from_name)(void *, const char *, const char *) = mono("mono_class_from_name");
     const char *path = strstr(name, "vid_23ff") ? strrchr(name, '#') + 1 : name;
     int mode = 3, fileAccess = 3, i;
     void *args[3], *stream, *safe, *boxed;
     (void)access; (void)share; (void)security; (void)creation; (void)attributes; (void)tmpl;
-    if (!corlib)
-        return (void *)-1;
-    void *image = corlib();
     void *(*string_new)(void *, const char *) = mono("mono_string_new");
     void *(*domain)(void) = mono("mono_domain_get");
+    if (!string_new)
+        return (void *)-1;
     args[0] = string_new(domain(), path);
     args[1] = &mode;
     args[2] = &fileAccess;
-    stream = invoke(class_from_name(image, "System.IO", "File"), "Open", 3, NULL, args);
+    stream = invoke("System.IO", "File", "Open", 3, NULL, args);
     if (!stream)
         return (void *)-1;
-    safe = invoke(class_from_name(image, "System.IO", "FileStream"), "get_SafeFileHandle", 0, stream, NULL);
-    boxed = safe ? invoke(class_from_name(image, "System.Runtime.InteropServices", "SafeHandle"), "DangerousGetHandle", 0, safe, NULL) : NULL;
+    safe = invoke("System.IO", "FileStream", "get_SafeFileHandle", 0, stream, NULL);
+    boxed = safe ? invoke("System.Runtime.InteropServices", "SafeHandle", "DangerousGetHandle", 0, safe, NULL) : NULL;
     if (!boxed)
         return (void *)-1;
     intptr_t handle = *(intptr_t *)((void *(*)(void *))mono("mono_object_unbox"))(boxed);
@@ -344,10 +344,8 @@ int CloseHandle(void *handle)
 {
     for (int i = 0; i < 16; i++)
         if (files[i].gchandle && files[i].handle == (intptr_t)handle) {
-            void *(*corlib)(void) = mono("mono_get_corlib");
-            void *(*class_from_name)(void *, const char *, const char *) = mono("mono_class_from_name");
             void *stream = ((void *(*)(uint32_t))mono("mono_gchandle_get_target"))(files[i].gchandle);
-            invoke(class_from_name(corlib(), "System.IO", "Stream"), "Close", 0, stream, NULL);
+            invoke("System.IO", "Stream", "Close", 0, stream, NULL);
             ((void (*)(uint32_t))mono("mono_gchandle_free"))(files[i].gchandle);
             files[i].gchandle = 0;
             return 1;

@@ -15,14 +15,14 @@ namespace Paint.Tests
     /// </summary>
     public class WindowJobTests
     {
-        static string SavedDay(PaintSession paint, string meeting = "m1")
+        static string SavedDay()
         {
-            return meeting + "_" + DateTime.Now.ToString("yyyy-MM-dd");
+            return "m1_" + DateTime.Now.ToString("yyyy-MM-dd");
         }
 
         static string[] Saved(PaintSession paint)
         {
-            return Directory.Exists(paint.Folder) ? Directory.GetFiles(paint.Folder, SavedDay(paint) + "\\*.jpeg").Where(f => !f.Contains("\\temp\\")).ToArray() : new string[0];
+            return Directory.Exists(paint.Folder) ? Directory.GetFiles(paint.Folder, SavedDay() + "\\*.jpeg").Where(f => !f.Contains("\\temp\\")).ToArray() : new string[0];
         }
 
         [Fact]
@@ -138,7 +138,7 @@ namespace Paint.Tests
                 paint.Expect("821 0");
                 using (Bitmap screen = PaintSession.Screen())
                     Assert.Equal(0, PaintSession.DarkAlong(screen, 210, 100, 290, 100));
-                Assert.True(Directory.Exists(paint.Folder + SavedDay(paint) + "\\temp"));
+                Assert.True(Directory.Exists(paint.Folder + SavedDay() + "\\temp"));
 
                 PaintSession.Key("F10");
                 using (Bitmap screen = PaintSession.Screen())
@@ -165,12 +165,12 @@ namespace Paint.Tests
                 PaintSession.Key("F1");
                 paint.Expect("821 0");
                 PaintSession.Key("F5");
-                Assert.True(Directory.Exists(paint.Folder + SavedDay(paint) + "\\temp"));
+                Assert.True(Directory.Exists(paint.Folder + SavedDay() + "\\temp"));
 
                 paint.Send("close");
                 Assert.True(paint.Exited(15000));
                 Assert.Equal(2, Saved(paint).Length);
-                Assert.False(Directory.Exists(paint.Folder + SavedDay(paint) + "\\temp"));
+                Assert.False(Directory.Exists(paint.Folder + SavedDay() + "\\temp"));
             }
         }
 
