@@ -13,7 +13,7 @@ namespace Paint.Tests
     {
         static DeviceEntity Parse(string description, Action<DeviceEntity> check, bool available = true)
         {
-            using (new FrameSession("BR01", description))
+            using (FrameSession frame = new FrameSession("BR01", description))
             {
                 try
                 {
@@ -21,6 +21,8 @@ namespace Paint.Tests
                     DeviceEntity device = DeviceManager.GetAllDevices()[0];
                     for (int i = 0; i < 50 && !device.Available; i++)
                         Thread.Sleep(100);
+                    Assert.True(device.Valid);
+                    Assert.True(frame.Received("FF FE 00"));
                     Assert.Equal(available, device.Available);
                     check(device);
                     return device;

@@ -25,6 +25,14 @@ namespace Paint.Tests
             return Directory.Exists(paint.Folder) ? Directory.GetFiles(paint.Folder, SavedDay() + "\\*.jpeg").Where(f => !f.Contains("\\temp\\")).ToArray() : new string[0];
         }
 
+        static bool Visible(bool expected)
+        {
+            for (int i = 0; i < 50; i++, Thread.Sleep(100))
+                if ((PaintSession.Run("xdotool", "search --onlyvisible --name UIPaint").Trim() != "") == expected)
+                    return true;
+            return false;
+        }
+
         [Fact]
         public void Start_posts_ISHIDING_and_other_arguments_open_nothing()
         {
@@ -45,15 +53,19 @@ namespace Paint.Tests
         {
             using (PaintSession paint = new PaintSession())
             {
-                Assert.NotEqual("", PaintSession.Run("xdotool", "search --onlyvisible --name UIPaint").Trim());
+                Assert.True(Visible(true));
                 paint.Send("hide");
                 paint.Expect("801 0");
+                Assert.True(Visible(false));
                 paint.Send("switch");
                 paint.Expect("802 0");
+                Assert.True(Visible(true));
                 PaintSession.Key("Escape");
                 paint.Expect("801 0");
+                Assert.True(Visible(false));
                 paint.Send("switch");
                 paint.Expect("802 0");
+                Assert.True(Visible(true));
             }
         }
 
