@@ -91,7 +91,7 @@ namespace Paint
 			Point = NewPoint;
 			Size = NewSize;
 			NewPoint = new PointF(X, Y);
-			NewSize = new SizeF(Width + SPREAD, Height + SPREAD);
+			NewSize = new SizeF(Width + SPREAD > 0 ? Width + SPREAD : Width, Height + SPREAD > 0 ? Height + SPREAD : Height);
 			TrueSize = new SizeF(Width, Height);
 			// The old control offset is pushed out threefold, blended at thirds, then put back to
 			// its single offset on the last line. Example on one axis: OldPoint 0 with no offset,

@@ -66,6 +66,7 @@ namespace Paint
             XCount = new List<int>();
             YCount = new List<int>();
             thread = new Thread(new ThreadStart(Routine));
+            thread.IsBackground = true;
             thread.Start();
         }
 
@@ -111,8 +112,8 @@ namespace Paint
 
         internal void SetCommand(byte[] c)
         {
-            // Only the first call sends directly. Later calls just replace the stored command.
-            if (command == null) Send(c);
+            // A command is sent whenever it differs from the stored one, which it then replaces.
+            if (command != c) Send(c);
             lock (this)
             {
                 command = c;

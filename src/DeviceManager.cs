@@ -123,8 +123,10 @@ namespace Paint
         {
             lock (DeviceManager.devices)
             {
-                // The entry is dropped without being disposed. If the path is still present, the
-                // Refresh below creates a new DeviceEntity for it.
+                // The entry is disposed and dropped. If the path is still present, the Refresh below
+                // creates a new DeviceEntity for it.
+                if (DeviceManager.devices.ContainsKey(deviceString))
+                    DeviceManager.devices[deviceString].Dispose();
                 DeviceManager.devices.Remove(deviceString);
             }
             DeviceManager.Refresh();

@@ -235,7 +235,7 @@ namespace Paint
                 {
                     try
                     {
-                        BufferList[i].Save(folder + "\\" + System.DateTime.Now.Ticks + ".jpeg", ImageFormat.Jpeg);
+                        BufferList[i].Save(folder + "\\" + (System.DateTime.Now.Ticks + i) + ".jpeg", ImageFormat.Jpeg);
                     }
                     catch (Exception)
                     {

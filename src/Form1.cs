@@ -332,8 +332,12 @@ namespace Paint
 
             if (!"".Equals(imgBase64))
             {
-                NewCanvas(Base64ToImage(imgBase64));
-                SendNowImage();
+                //与画点线程互斥，画板不在画线时被替换
+                lock (BufferList)
+                {
+                    NewCanvas(Base64ToImage(imgBase64));
+                    SendNowImage();
+                }
             }
 
             //回复上传成功
@@ -508,7 +512,7 @@ namespace Paint
                     string path = saveFunction(true, false);
                     if (path != "")
                     {
-                        Image tempImg_tmep = Image.FromFile(path);
+                        Image tempImg_tmep = Image.FromStream(new MemoryStream(File.ReadAllBytes(path)));
                         tempImg_tmep = GetScaleImage(tempImg_tmep);
                         tmepPoint1.imgPath = Convert.ToBase64String(ImageToBytes(tempImg_tmep));
                         tempImg_tmep.Dispose();
@@ -541,14 +545,17 @@ namespace Paint
 
             //Start the thread for messages
             checkMqtt = new Thread(checkMqttConnected);
+            checkMqtt.IsBackground = true;
             checkMqtt.Start();
 
             //Launch Thread of Deal Touch Point
             DealPointThread = new Thread(DealPoint);
+            DealPointThread.IsBackground = true;
             DealPointThread.Start();
 
             //Launch Thread of Try and Send Data
             sendMqttThread = new Thread(sendData);
+            sendMqttThread.IsBackground = true;
             sendMqttThread.Start();
            
             NewCanvas();
@@ -1100,7 +1107,10 @@ namespace Paint
 
                             try
                             {
-                                UpdateCanvas();
+                                lock (BufferList)
+                                {
+                                    UpdateCanvas();
+                                }
                             }
                             catch (Exception e1)
                             {
@@ -1352,8 +1362,8 @@ namespace Paint
                     int dist = 0;
                     if (erased[j].Left > erase[i].Right) dist += erased[j].Left - erase[i].Right;
                     if (erased[j].Right < erase[i].Left) dist += erase[i].Left - erased[j].Right;
-                    if (erased[j].Top < erase[i].Bottom) dist += erase[i].Bottom - erased[j].Top;
-                    if (erased[j].Bottom > erase[i].Top) dist += erased[j].Bottom - erase[i].Top;
+                    if (erased[j].Top > erase[i].Bottom) dist += erased[j].Top - erase[i].Bottom;
+                    if (erased[j].Bottom < erase[i].Top) dist += erase[i].Top - erased[j].Bottom;
 
                     if (dist < 100)
                     {
@@ -1913,7 +1923,8 @@ namespace Paint
                 {
                     Directory.CreateDirectory(path);
                 }
-                path = path + "\\" + DateTime.Now.Ticks.ToString() + ".jpeg";
+                //保存所有页时加上页号，时钟太粗时文件名也不重复
+                path = path + "\\" + (DateTime.Now.Ticks + (saveAll ? CurrentCanvas : 0)).ToString() + ".jpeg";
                 if (!saveAll)
                 {
                     //原实际画板尺寸
@@ -2045,6 +2056,7 @@ namespace Paint
                 {
                     Image img = Image.FromFile(fileDialog.FileName);
                     NewCanvas(img);
+                    img.Dispose();
 
                     SendNowImage();
                 }
@@ -2221,7 +2233,7 @@ namespace Paint
                     }
                     path = path + "\\" + DateTime.Now.Ticks.ToString() + ".jpeg";
                     newbm.Save(path, ImageFormat.Jpeg);
-                    newbm = Image.FromFile(path);
+                    newbm = Image.FromStream(new MemoryStream(File.ReadAllBytes(path)));
                     File.Delete(path);
                 }
                 catch (Exception e1)

@@ -96,6 +96,7 @@ namespace Paint
 		protected HIDDevice(string path)
 		{
 			devicePath = path;
+			this.exists = true;
 			try
 			{
 				// Reads the four hex digits after lowercase "vid_"; "vid_046d" gives 0x046D, which
@@ -108,7 +109,6 @@ namespace Paint
 				this.exists = false;
 				this.valid = false;
 			}
-			this.exists = true;
 			this.oFile = null;
 			this.hHandle = System.IntPtr.Zero;
 			this.arrInputReport = null;
@@ -117,6 +117,7 @@ namespace Paint
 			this.retry = 0;
 			HIDReset();
 			HIDThread = new Thread(HIDRoutine);
+			HIDThread.IsBackground = true;
 			HIDThread.Start();
 		}
 

@@ -71,6 +71,17 @@ namespace Paint.Tests
         }
 
         [Fact]
+        public void Remove_disposes_the_frame_and_Refresh_opens_it_again()
+        {
+            Parse(FrameSession.Description, d =>
+            {
+                DeviceManager.Remove(d.DevicePath);
+                Assert.False(d.Available);
+                Assert.NotSame(d, DeviceManager.GetAllDevices()[0]);
+            });
+        }
+
+        [Fact]
         public void A_description_that_is_neither_IB_nor_IQ_leaves_the_frame_unavailable()
         {
             Parse("XX_L10,10_V4.9.B", d =>

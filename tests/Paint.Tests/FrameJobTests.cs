@@ -79,6 +79,10 @@ namespace Paint.Tests
                     Assert.True(PaintSession.DarkAlong(screen, 200, 418, 320, 418) > 15);
                     Assert.Equal(0, PaintSession.DarkAlong(screen, 370, 418, 480, 418));
                 }
+                frame.Stroke(200, 800, 100);
+                frame.Stroke(250, 900, 100, 75, 4, 150);
+                using (Bitmap screen = PaintSession.Screen())
+                    Assert.Equal(0, PaintSession.DarkAlong(screen, 300, 589, 520, 589));
                 paint.Send("eraser 40");
                 frame.Stroke(400, 600, 500, 30, 3);
                 using (Bitmap screen = PaintSession.Screen())

@@ -211,9 +211,9 @@ namespace Paint.Tests
         }
 
         /// <summary>A stroke of one contact from (x0, y) to (x1, y), in raw units, then its release.</summary>
-        public void Stroke(int x0, int x1, int y, int size = 5, int id = 1)
+        public void Stroke(int x0, int x1, int y, int size = 5, int id = 1, int step = 25)
         {
-            for (int x = x0; x < x1; x += 25)
+            for (int x = x0; x < x1; x += step)
                 frame.StandardInput.WriteLine("7 " + id + " " + x + " " + y + " " + size + " " + size);
             frame.StandardInput.WriteLine("7 " + id + " " + x1 + " " + y + " " + size + " " + size);
             frame.StandardInput.WriteLine("4 " + id + " " + x1 + " " + y + " " + size + " " + size);

@@ -184,6 +184,11 @@ namespace Paint.Tests
                 Assert.Equal(2, Saved(paint).Length);
                 Assert.False(Directory.Exists(paint.Folder + SavedDay() + "\\temp"));
             }
+            using (paint = new PaintSession())
+            {
+                PaintSession.Key("alt+F4");
+                Assert.True(paint.Exited(15000));
+            }
         }
 
         [Fact]
