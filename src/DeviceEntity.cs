@@ -167,17 +167,17 @@ namespace Paint
                 // Board types not listed here post nothing.
                 if (boardType.Equals("UI01"))
                 {
-                    Form1.PostMessage(Form1.INTR_POT, 0x726, 1, 0);
+                    Form1.PostMessage(Form1.INTR_POT, Form1.WM_UIPAINT2POT_TOUCHSENSOR_TYPE, 1, 0);
                     System.Diagnostics.Debug.WriteLine("boardType:" + boardType);
                 }
                 else if (boardType.Equals("BR01"))
                 {
-                    Form1.PostMessage(Form1.INTR_POT, 0x726, 2, 0);
+                    Form1.PostMessage(Form1.INTR_POT, Form1.WM_UIPAINT2POT_TOUCHSENSOR_TYPE, 2, 0);
                     System.Diagnostics.Debug.WriteLine("boardType:" + boardType);
                 }
                 else if (boardType.Equals("BR02"))
                 {
-                    Form1.PostMessage(Form1.INTR_POT, 0x726, 3, 0);
+                    Form1.PostMessage(Form1.INTR_POT, Form1.WM_UIPAINT2POT_TOUCHSENSOR_TYPE, 3, 0);
                     System.Diagnostics.Debug.WriteLine("boardType:" + boardType);
                 }
             }
@@ -233,7 +233,7 @@ namespace Paint
                     if (metaData[i].StartsWith("D"))
                     {
                         DeviceEntity.BoardSize = int.Parse(metaData[i].Substring(1));
-                        Form1.PostMessage(Form1.INTR_POT, 0x723, BoardSize, 0);
+                        Form1.PostMessage(Form1.INTR_POT, Form1.WM_UIPAINT2POT_TOUCHSENSOR_SIZE, BoardSize, 0);
                     }
                     if (metaData[i].StartsWith("L"))
                     {
@@ -242,9 +242,9 @@ namespace Paint
                         YLength = int.Parse(temp[1]);
                         // Packs XLength into the low 16 bits and YLength into the high bits: 80
                         // and 45 give 0x002D0050.
-                        Form1.PostMessage(Form1.INTR_POT, 0x724, (XLength & 0xffff) | (YLength << 16), 0);
-                        Form1.PostMessage(Form1.INTR_POT, 0x726, 2, 0);
-                        Form1.PostMessage(Form1.INTR_POT, 0x727, 0, 0);
+                        Form1.PostMessage(Form1.INTR_POT, Form1.WM_UIPAINT2POT_TOUCHSENSOR_LIGHT, (XLength & 0xffff) | (YLength << 16), 0);
+                        Form1.PostMessage(Form1.INTR_POT, Form1.WM_UIPAINT2POT_TOUCHSENSOR_TYPE, 2, 0);
+                        Form1.PostMessage(Form1.INTR_POT, Form1.WM_UIPAINT2POT_FINISH_SCAN, 0, 0);
                     }
                     if (metaData[i].StartsWith("P"))
                     {

@@ -25,7 +25,7 @@ namespace Paint
         private const int WM_UIPAINT_ISHIDING = WM_USER + 613;
         private const int WM_UIPAINT_ISSHOWING = WM_USER + 614;
         private const int WM_UIPAINT_MEETINGID = WM_USER + 615;
-        private const int WM_UIPAINT_SAVE_FOLDER = 74;
+        private const int WM_UIPAINT_SAVE_FOLDER = WM_COPYDATA;
         private const int WM_UIPAINT_SAVE_ALL = WM_USER + 617;
         private const int WM_UIPAINT_SAVE_END = WM_USER + 618;
 

@@ -1007,41 +1007,41 @@ namespace Paint
                             switch (tmpPoint.buttonId)
                             {
                                 //清屏
-                                case 0:
+                                case PaintPoint.CLEARCONTENTBUTTON:
                                     clearFunction();
                                     break;
                                 //保存
-                                case 1:
+                                case PaintPoint.SAVEUIPAINTBUTTON:
                                     saveFunction(false, true);
                                     //保存反馈按钮
                                     PostMessage(INTR_POT, WM_UIPAINT2POT_BUTTON_SAVE, 0, 0);
                                     break;
                                 //切换
-                                case 2:
+                                case PaintPoint.SWITCHUIPAINTTBUTTON:
                                     switchFunction();
 
                                     break;
-                                case 3:
+                                case PaintPoint.PREVIOUSBUTTON:
                                     preFunction();
                                     PostMessage(INTR_POT, WM_UIPAINT2POT_BUTTON_PRE, 0, 0);
                                     break;
-                                case 4:
+                                case PaintPoint.NEXTBUTTON:
                                     nextFunction();
                                     PostMessage(INTR_POT, WM_UIPAINT2POT_BUTTON_NEXT, 0, 0);
                                     break;
-                                case 5:
+                                case PaintPoint.REDPENBUTTON:
                                     redFunction();
                                     PostMessage(INTR_POT, WM_UIPAINT2POT_BUTTON_RED, 0, 0);
                                     break;
-                                case 6:
+                                case PaintPoint.BLUEPENBUTTON:
                                     blueFunction();
                                     PostMessage(INTR_POT, WM_UIPAINT2POT_BUTTON_BLUE, 0, 0);
                                     break;
-                                case 7:
+                                case PaintPoint.BLACKBUTTON:
                                     blackFunction();
                                     PostMessage(INTR_POT, WM_UIPAINT2POT_BUTTON_BLCAK, 0, 0);
                                     break;
-                                case 8:
+                                case PaintPoint.FUNCTIONBUTTON:
                                     functionFunction();
                                     break;
                             };
