@@ -383,7 +383,7 @@ namespace Paint
                 // about 1493.3.
                 pt.Point = new System.Drawing.PointF(((float)(data[t + 3] * (0x100) + data[t + 2]) / (float)Scale) * (float)LEDWidth * (float)0.001,
                     (float)(YLength * LEDWidth * 0.001f) - ((float)(data[t + 5] * (0x100) + data[t + 4]) / (float)Scale) * (float)LEDWidth * (float)0.001);
-                if (Form1.flag)
+                if (Form1.FENBIMODE)
                 {
                     if (DeviceEntity.BoardSize == 55)
                     {

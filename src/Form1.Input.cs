@@ -20,7 +20,7 @@ namespace Paint
         private const int WM_COPYDATA = 74;
 
         private const int WM_UIPAINTPOSITION = WM_USER + 610;
-        private const int WM_UIPAINTERASERTHREATHRESHOLD = WM_USER + 611;
+        private const int WM_UIPAINTERASERTHRESHOLD = WM_USER + 611;
         private const int WM_UIPAINTSWITCH = WM_USER + 612;
         private const int WM_UIPAINT_ISHIDING = WM_USER + 613;
         private const int WM_UIPAINT_ISSHOWING = WM_USER + 614;

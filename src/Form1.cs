@@ -27,10 +27,10 @@ namespace Paint
         public static IntPtr INTR_POT;//核心程序句柄
         public static int MEETINGMODE = 0;//会议模式 0远程模式，1本地模式
         public static int LANGUAGE = 0;//语言选择 0中文，1英文，2繁体，3日文
-        public static bool flag = false;//发送消息的开关
+        public static bool FENBIMODE = false;//fenbi模式，开启时缩小触摸面积
         static int MAXRESTORECOUNT = 3;//恢复操作的最大次数
         static string CONFIG_URL = "";//配置文件路径
-        static string USERNANE = "";//用户名
+        static string USERNAME = "";//用户名
         static string LOGINTYPE = "";//登录方式CLOUD，LOCAL
         static string SAVE_IMAGE_URL = "";//保存图片路径
         static bool SAVEALLIMAGEEXIT = false;//退出的时候保存全部图片
@@ -102,7 +102,7 @@ namespace Paint
         private const int WM_POT2UIPAINT_SHOW = (WM_USER + 601);
         private const int WM_POT2UIPAINT_CLOSE = (WM_USER + 609);
         private const int WM_POT2UIPAINT_TOUCHSENSOR_ANGLE = (WM_USER + 610);
-        private const int WM_POT2UIPAINT_ERASERTHREATHRESHOLD = (WM_USER + 611);
+        private const int WM_POT2UIPAINT_ERASERTHRESHOLD = (WM_USER + 611);
         private const int WM_POT2UIPAINT_SWITCH = (WM_USER + 612);
         private const int WM_POT2UIPAINT_SAVEALL = (WM_USER + 613);
         private const int WM_POT2UIPAINT_RESTORE = (WM_USER + 614);
@@ -137,7 +137,7 @@ namespace Paint
         public const int WM_UIPAINT2POT_BUTTON_NEXT = (WM_USER + 825);
         public const int WM_UIPAINT2POT_BUTTON_RED = (WM_USER + 826);
         public const int WM_UIPAINT2POT_BUTTON_BLUE = (WM_USER + 827);
-        public const int WM_UIPAINT2POT_BUTTON_BLCAK = (WM_USER + 828);
+        public const int WM_UIPAINT2POT_BUTTON_BLACK = (WM_USER + 828);
         public const int WM_UIPAINT2POT_BUTTON_FUNC = (WM_USER + 829);
 
         //This is the Message for when the display changes.
@@ -350,7 +350,7 @@ namespace Paint
             MessToPhone.put("clientid", CLIENTID);
             MessToPhone.put("seq", loginSeq);
 
-            MessToPhone.put("from_user", USERNANE);
+            MessToPhone.put("from_user", USERNAME);
             MessToPhone.put("to_user", "");
             MessToPhone.put("msg_type", UPLOADRES);
 
@@ -425,14 +425,14 @@ namespace Paint
 
                     if (flagData == 0)
                     {
-                        sendData = "{\"ver\": \"v1.0.0\",\"time\":" + timeStamp + ",\"seq\":\"" + timeStamp + "_toboard\",\"from_user\": \"" + USERNANE + "" +
+                        sendData = "{\"ver\": \"v1.0.0\",\"time\":" + timeStamp + ",\"seq\":\"" + timeStamp + "_toboard\",\"from_user\": \"" + USERNAME + "" +
                         "\",\"to_user\": \"\",\"msg_type\": \"BOARDMQTT/USER/POTBOARD/LIVESTART/REQ\",\"args\": {\"meetno\":\"" + MEETINGID + "\"}}";
                         sendData1 = "";
                     }
                     else if (flagData == 1)
                     {
 
-                        sendData = "{\"ver\": \"v1.0.0\",\"time\":" + timeStamp + ",\"seq\":\"" + timeStamp + "_toboard\",\"from_user\": \"" + USERNANE + "\",\"to_user\": \"\",\"msg_type\": \"BOARDMQTT/USER/POTBOARD/LIVEDATA/REQ\",\"args\": {\"data\": {\"frames\": [[";
+                        sendData = "{\"ver\": \"v1.0.0\",\"time\":" + timeStamp + ",\"seq\":\"" + timeStamp + "_toboard\",\"from_user\": \"" + USERNAME + "\",\"to_user\": \"\",\"msg_type\": \"BOARDMQTT/USER/POTBOARD/LIVEDATA/REQ\",\"args\": {\"data\": {\"frames\": [[";
 
                         sendData1 = "]],\"dev_width\": " + (int)(DeviceEntity.XLength*DeviceEntity.LEDWidth/1000) + ",\"dev_height\":" + (int)(DeviceEntity.YLength * DeviceEntity.LEDWidth / 1000)
                             + ",\"len_unit\": 1 },\"meetno\": \"" + MEETINGID + "\",\"potid\": \"" + CLIENTID + "\"},\"clientid\": \"" + CLIENTID + "\"}";
@@ -478,7 +478,7 @@ namespace Paint
                     }
                     else if (flagData == 2)
                     {
-                        sendData = "{\"ver\": \"v1.0.0\",\"time\":" + timeStamp + ",\"seq\":\"" + timeStamp + "_toboard\",\"from_user\": \"" + USERNANE + "\",\"to_user\": \"\",\"msg_type\": \"BOARDMQTT/USER/POTBOARD/LIVEEND/REQ\",\"args\": {\"meetno\":" + MEETINGID + "}}";
+                        sendData = "{\"ver\": \"v1.0.0\",\"time\":" + timeStamp + ",\"seq\":\"" + timeStamp + "_toboard\",\"from_user\": \"" + USERNAME + "\",\"to_user\": \"\",\"msg_type\": \"BOARDMQTT/USER/POTBOARD/LIVEEND/REQ\",\"args\": {\"meetno\":" + MEETINGID + "}}";
                         sendData1 = "";
                     }
                     try
@@ -625,11 +625,11 @@ namespace Paint
                     PaintPoint.fenbimodle = m.WParam.ToInt32();
                     if (PaintPoint.fenbimodle == 1)
                     {
-                        flag = true;
+                        FENBIMODE = true;
                     }
                     else
                     {
-                        flag = false;
+                        FENBIMODE = false;
                     }
 
                         break;
@@ -727,7 +727,7 @@ namespace Paint
                     break;
 
 
-                case WM_POT2UIPAINT_ERASERTHREATHRESHOLD:
+                case WM_POT2UIPAINT_ERASERTHRESHOLD:
 
                     Finger_Width = m.WParam.ToInt32();
                     handled = true;
@@ -966,7 +966,7 @@ namespace Paint
                             NICKNAME = receStr[1];
                             break;
                         case "7"://登录的用户名
-                            USERNANE = receStr[1];
+                            USERNAME = receStr[1];
                             break;
 
                     }
@@ -1039,7 +1039,7 @@ namespace Paint
                                     break;
                                 case PaintPoint.BLACKBUTTON:
                                     blackFunction();
-                                    PostMessage(INTR_POT, WM_UIPAINT2POT_BUTTON_BLCAK, 0, 0);
+                                    PostMessage(INTR_POT, WM_UIPAINT2POT_BUTTON_BLACK, 0, 0);
                                     break;
                                 case PaintPoint.FUNCTIONBUTTON:
                                     functionFunction();
@@ -2036,7 +2036,7 @@ namespace Paint
 
         private void restoreFunction()
         {
-            RestoreOprate();
+            RestoreOperate();
         }
 
         private void loadLocalImageFunction()
@@ -2072,7 +2072,7 @@ namespace Paint
 
         }
 
-        private void RestoreOprate()
+        private void RestoreOperate()
         {
             try
             {
