@@ -53,8 +53,6 @@ namespace Paint
             Point = n.Point;
             Size = n.Size;
             TrueSize = n.TrueSize;
-            // The distance d is computed and never read, so it has no effect on the update.
-            double d = Math.Sqrt((Point.X - OldPoint.X) * (Point.X - OldPoint.X) + (Point.Y - OldPoint.Y) * (Point.Y - OldPoint.Y));
             Refresh = true;
         }
 

@@ -1744,10 +1744,7 @@ namespace Paint
         //判断网络是否连接到服务器
         public static bool NetWorkStatus()
         {
-            int I = 0;
-            bool state = InternetGetConnectedState(I, 0);
-
-            return state;
+            return InternetGetConnectedState(0, 0);
         }
 
         /// <summary>  
