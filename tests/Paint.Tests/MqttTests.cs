@@ -18,13 +18,13 @@ namespace Paint.Tests
     /// Live strokes and page images between Paint and the broker's stand-in on localhost:8883, with
     /// a peer that plays the phone and the server. Paint runs with the frame's stand-in.
     /// </summary>
-    public class MqttJobTests
+    public class MqttTests
     {
         const string Board = "board1";
         readonly MqttClient peer = new MqttClient("localhost", 8883, true, MqttSslProtocols.TLSv1_0, (s, c, ch, e) => e == SslPolicyErrors.None, null);
         readonly List<JObject> received = new List<JObject>();
 
-        public MqttJobTests()
+        public MqttTests()
         {
             peer.MqttMsgPublishReceived += (s, e) =>
             {

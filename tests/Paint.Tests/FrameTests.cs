@@ -5,12 +5,12 @@ using Xunit;
 namespace Paint.Tests
 {
     /// <summary>
-    /// The touch frame's jobs, Paint started by the core's stand-in with the frame's stand-in
-    /// running. The frame is 120 x 68 LEDs of 5.788 units, raw units a tenth of an LED (E10), on a
-    /// 1024x768 screen: raw x maps to x * 0.8533 pixels, raw y to 418 - (y - 300) * 0.8533, once the
-    /// core's angle message has fitted the canvas to the frame.
+    /// The touch frame found, read and drawn, Paint started by the core's stand-in with the frame's
+    /// stand-in running. The frame is 120 x 68 LEDs of 5.788 units, raw units a tenth of an LED
+    /// (E10), on a 1024x768 screen: raw x maps to x * 0.8533 pixels, raw y to
+    /// 418 - (y - 300) * 0.8533, once the core's angle message has fitted the canvas to the frame.
     /// </summary>
-    public class FrameJobTests
+    public class FrameTests
     {
         [Fact]
         public void Frame_is_found_queried_and_reported_to_the_core_and_found_again_after_a_restart()

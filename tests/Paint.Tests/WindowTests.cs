@@ -10,10 +10,10 @@ using Xunit;
 namespace Paint.Tests
 {
     /// <summary>
-    /// The jobs that the core program and the user run in Paint's window, each through the core's
-    /// stand-in, with no touch frame. The screen is 1024x768, so the canvas area is all of it.
+    /// What the core program and the user do in Paint's window, each through the core's stand-in,
+    /// with no touch frame. The screen is 1024x768, so the canvas area is all of it.
     /// </summary>
-    public class WindowJobTests
+    public class WindowTests
     {
         static string SavedDay()
         {
